@@ -11,21 +11,14 @@ namespace Quaretix.InShop.Designer.Codebooks
     using Quaretix.InShop.Designer.GUI.Components;
     using Quaretix.InShop.Designer.GUI.Dialogs;
     using Quaretix.InShop.Designer.Modules;
-    using Quaretix.InShop.Format;
-    using Quaretix.InShop.Modules;
-    using Quaretix.InShop.Utils;
     using System.ComponentModel;
-    using Quaretix.InShop.DatabaseLayer.DbCommands;
     using Quaretix.InShop.Designer.Filters;
     using Quaretix.InShop.LMWrapper;
-    using Quaretix.InShop.Constants;
     using Quaretix.Shared;
     using Quaretix.InShop.Designer.Images;
     using Melmetec.Quaretix.InShop.GlobalIntegration.Common.Dtos;
     using Quaretix.InShop.Designer.View;
-    using Quaretix.InShop.Designer.Libraries;
     using Quaretix.InShop.Designer.GUI.EditorForms;
-    using Melmetec.Quaretix.InShop.GlobalIntegration.Shared.Extensions;
 
     public partial class BaseCodebook : UserControl
 	{
