@@ -277,9 +277,10 @@ public class CodebookTests : IDisposable
         Rectangle row = grid.GetRowDisplayRectangle(3, true);
         Point point = grid.PointToScreen(new Point(row.X + 150, row.Y + 5));
         // Mono's drag loop goes on at each motion of the pointer; it drags once a process.
-        Process.Start("bash", $"-c \"for x in 0 1 2 3 4 5; do sleep 0.5; xdotool mousemove $(({point.X} + x)) {point.Y}; done\"");
+        var mover = Process.Start("bash", $"-c \"for x in 0 1 2 3 4 5; do sleep 0.5; xdotool mousemove $(({point.X} + x)) {point.Y}; done\"");
         Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, row.X + 70, row.Y + 5, 0));
         Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, row.X + 90, row.Y + 5, 0));
+        mover.Kill();
         Assert.Equal(new[] { "L-0002", "L-0004" }, dropped.Data.Cast<Level>().Select(l => l.UID).OrderBy(u => u));
         Assert.Equal("Level", dropped.DragName);
         Assert.Equal(4, grid.RowCount);
