@@ -271,7 +271,8 @@ public class CodebookTests : IDisposable
         grid.AllowDrop = true;
         grid.DragEnter += (s, e) => e.Effect = DragDropEffects.Copy;
         grid.DragDrop += (s, e) => { dropped = (DragData)e.Data.GetData(typeof(DragData)); dropped.Target = grid; };
-        level.QueryContinueDrag += (s, e) => e.Action = DragAction.Drop;
+        // Reading the pointer waits for the X server, so the grid's answer is in before the drop.
+        level.QueryContinueDrag += (s, e) => { _ = Cursor.Position; e.Action = DragAction.Drop; };
         RemoveFirstStored();
         Select(1, 3);
         Rectangle row = grid.GetRowDisplayRectangle(3, true);
