@@ -21,7 +21,7 @@ namespace Quaretix.InShop.Designer.Codebooks
             this.ftcFilter = new FilterToolbarControl();
             this.toolStrip = new ToolStrip();
             this.btnImport = new ToolStripDropDownButton();
-            this.toolStripMenuItem1 = new ToolStripMenuItem();
+            this.importDataInCSVFormatToolStripMenuItem = new ToolStripMenuItem();
             this.importDataInXMLFormatToolStripMenuItem = new ToolStripMenuItem();
             this.tsSync = new ToolStripButton();
             this.tsSendChanges = new ToolStripButton();
@@ -61,10 +61,10 @@ namespace Quaretix.InShop.Designer.Codebooks
             this.toolStrip.GripStyle = ToolStripGripStyle.Hidden;
             this.toolStrip.Items.AddRange(new ToolStripItem[] { this.btnImport, this.tsSync, this.tsSendChanges, this.tsSendSelected, this.tsSendAll, this.tsDownloadChanges, this.tsDownloadAll, this.btnShowInfoPanel });
             this.btnImport.Text = "Import";
-            this.btnImport.DropDownItems.AddRange(new ToolStripItem[] { this.toolStripMenuItem1, this.importDataInXMLFormatToolStripMenuItem });
+            this.btnImport.DropDownItems.AddRange(new ToolStripItem[] { this.importDataInCSVFormatToolStripMenuItem, this.importDataInXMLFormatToolStripMenuItem });
             this.btnImport.Click += new EventHandler(this.btnImport_Click);
-            this.toolStripMenuItem1.Text = "Import dat ve formátu CSV";
-            this.toolStripMenuItem1.Click += new EventHandler(this.toolStripMenuItem1_Click);
+            this.importDataInCSVFormatToolStripMenuItem.Text = "Import dat ve formátu CSV";
+            this.importDataInCSVFormatToolStripMenuItem.Click += new EventHandler(this.importDataInCSVFormatToolStripMenuItem_Click);
             this.importDataInXMLFormatToolStripMenuItem.Text = "Import dat ve formátu XML";
             this.importDataInXMLFormatToolStripMenuItem.Click += new EventHandler(this.importDataInXMLFormatToolStripMenuItem_Click);
             this.tsSync.Text = "Synchronizovat";
@@ -167,7 +167,7 @@ namespace Quaretix.InShop.Designer.Codebooks
         private FilterToolbarControl ftcFilter;
         private ToolStrip toolStrip;
         private ToolStripDropDownButton btnImport;
-        private ToolStripMenuItem toolStripMenuItem1;
+        private ToolStripMenuItem importDataInCSVFormatToolStripMenuItem;
         private ToolStripMenuItem importDataInXMLFormatToolStripMenuItem;
         private ToolStripButton tsSync;
         private ToolStripButton tsSendChanges;

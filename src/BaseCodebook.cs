@@ -72,7 +72,7 @@ namespace Quaretix.InShop.Designer.Codebooks
             }
         }
 
-        private void toolStripMenuItem1_Click(object sender, EventArgs e)
+        private void importDataInCSVFormatToolStripMenuItem_Click(object sender, EventArgs e)
         {
             // In read-only mode the import button is hidden instead of running the import; the
             // same check repeats in the XML import handler.

@@ -152,12 +152,12 @@ public class CodebookTests : IDisposable
     [Fact]
     public void ImportsCsvAndXmlOrHidesImportWhenReadOnly()
     {
-        Press("toolStripMenuItem1");
+        Press("importDataInCSVFormatToolStripMenuItem");
         Press("importDataInXMLFormatToolStripMenuItem");
         Assert.Equal(new[] { "Mezipatro", "Technické podlaží", "Garáž" }, Enumerable.Range(5, 3).Select(row => grid[0, row].Value));
         Assert.True(Stored().Skip(5).All(l => l.ChangedAndNotSend && l.UID.Length == 36));
         level.ReadOnly = true;
-        Press("toolStripMenuItem1");
+        Press("importDataInCSVFormatToolStripMenuItem");
         Assert.False(C<ToolStripItem>("btnImport").Visible);
         Assert.Equal(8, Stored().Count);
     }
