@@ -183,10 +183,10 @@ namespace Quaretix.InShop.Designer.Codebooks
                 if (e is FilterToolbarControl.SearchEventArgs)
                 {
                     int columnIndex;
-                    string p = (e as FilterToolbarControl.SearchEventArgs).SearchText;
+                    string searchText = (e as FilterToolbarControl.SearchEventArgs).SearchText;
                     // SearchInDataGrid returns the found row index, -1 when nothing matched, or -2
                     // when the search was stopped through runSearch.
-                    int rowIndex = SearchInDataGrid(p, out columnIndex);
+                    int rowIndex = SearchInDataGrid(searchText, out columnIndex);
 
                     if (rowIndex > -1)
                     {
@@ -197,10 +197,10 @@ namespace Quaretix.InShop.Designer.Codebooks
                         dgGrid[columnIndex, rowIndex].Selected = true;
                         string columnName = dgGrid.Columns[columnIndex].HeaderText;
 
-                        string msgBoxText = String.Format(getText("SearchSucceededIncolumn"), columnName);
+                        string statusText = String.Format(getText("SearchSucceededIncolumn"), columnName);
                         // The message takes the header of the matched column as {0} and is shown
                         // in the status bar with 15 as its duration argument.
-                        ShowTempStatus(msgBoxText, 15);
+                        ShowTempStatus(statusText, 15);
                     }
                     else
                     {
@@ -208,7 +208,7 @@ namespace Quaretix.InShop.Designer.Codebooks
                         {
                             ShowTempStatus(getText("SearchCancelled"), 15);
                         }
-                        if (rowIndex == -1) StandardHTMLDialog.Show(infrastructure.LanguageManager.GetString(2253), String.Format(infrastructure.LanguageManager.GetString(2255), p), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                        if (rowIndex == -1) StandardHTMLDialog.Show(infrastructure.LanguageManager.GetString(2253), String.Format(infrastructure.LanguageManager.GetString(2255), searchText), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
                 }
             }
@@ -313,25 +313,25 @@ namespace Quaretix.InShop.Designer.Codebooks
             if (item == null)
                 return;
 
-            ProductSaveRuleCollection psrc = null;
+            ProductSaveRuleCollection saveRules = null;
             if (item is Level)
             {
                 Level lvl = item as Level;
-                psrc = lvl.ProductSaveRules;
+                saveRules = lvl.ProductSaveRules;
             }
             else
                 if (item is Property)
                 {
                     Property prop = item as Property;
-                    psrc = prop.ProductSaveRules;
+                    saveRules = prop.ProductSaveRules;
                 }
 
             // With no save rules the state is left unchanged. Otherwise it is 0 when any rule is
             // active and 1 when all rules are inactive.
-            if (psrc == null || psrc.Count == 0)
+            if (saveRules == null || saveRules.Count == 0)
                 return;
             else
-                if (psrc.IsAnyActive())
+                if (saveRules.IsAnyActive())
                 {
                     e.State = 0;
                 }
@@ -812,17 +812,17 @@ namespace Quaretix.InShop.Designer.Codebooks
         private void toggleCheckBoxCell(DataGridViewCell cell)
         {
             int rowIndex = cell.RowIndex;
-            IInShopItem ssci = GetItemFromCollection(rowIndex);
+            IInShopItem item = GetItemFromCollection(rowIndex);
 
-            if (ssci != null)
+            if (item != null)
             {
                 string columnName = cell.OwningColumn.DataPropertyName;
                 if (string.IsNullOrEmpty(columnName)) return;
-                Object o = ssci.GetValue(columnName);
-                bool boolValue = Convert.ToBoolean(o);
-                if (ssci is BaseBusinessObject)
+                Object value = item.GetValue(columnName);
+                bool boolValue = Convert.ToBoolean(value);
+                if (item is BaseBusinessObject)
                 {
-                    BaseBusinessObject businessObject = ssci as BaseBusinessObject;
+                    BaseBusinessObject businessObject = item as BaseBusinessObject;
                     businessObject.SetValue(columnName, !boolValue);
                     // The object is saved immediately, before the grid refresh, so the refreshed
                     // row shows the stored value.
@@ -931,10 +931,10 @@ namespace Quaretix.InShop.Designer.Codebooks
                     if (filter == null || filter.BuiltIn) return;
                     if (StandardHTMLDialog.Show(infrastructure.LanguageManager.GetString(this, "FastFilter.CaptionDelete"), string.Format(infrastructure.LanguageManager.GetString(this, "FastFilter.ConfirmDelete"), filter.Name), MessageBoxButtons.YesNo, MessageBoxIcon.Question, infrastructure.LanguageManager) != DialogResult.Yes) return;
                     Cursor.Current = Cursors.WaitCursor;
-                    FilterManager fm = (FilterManager)infrastructure.GetObjectFromHashtable(DesignerInfrastructure.ObjectIdentifier.FilterManager);
+                    FilterManager filterManager = (FilterManager)infrastructure.GetObjectFromHashtable(DesignerInfrastructure.ObjectIdentifier.FilterManager);
                     // The filter is deleted from the filter manager before it is removed from the
                     // toolbar list, so a failed delete is logged and the toolbar entry stays.
-                    fm.DeleteFilter(filter.Filter);
+                    filterManager.DeleteFilter(filter.Filter);
                     ftcFilter.FastFilters.Remove(filter);
                     ftcFilter.UpdateFastFilters();
                 }
@@ -1015,9 +1015,9 @@ namespace Quaretix.InShop.Designer.Codebooks
         /// The detail view is reloaded first, then every dependent module gets a LazyRefresh call,
         /// and only then is AfterObjectEdited called.
         /// </summary>
-        private void MasterEditForm_ObjectUpdatedEvent(BaseBusinessObject bbo)
+        private void MasterEditForm_ObjectUpdatedEvent(BaseBusinessObject item)
         {
-            ReloadObjectDetail(bbo);
+            ReloadObjectDetail(item);
 
             if (DependentModules != null)
             {
@@ -1027,7 +1027,7 @@ namespace Quaretix.InShop.Designer.Codebooks
                     Infrastructure.ModuleManager.InvokeModuleMethod(guid, false, "LazyRefresh");
             }
 
-            AfterObjectEdited(bbo);
+            AfterObjectEdited(item);
         }
 
         /// <summary>

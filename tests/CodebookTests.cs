@@ -65,14 +65,14 @@ public class CodebookTests : IDisposable
 
     static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(o);
     // A control of the codebook or of its filter toolbar.
-    T C<T>(string name) => (T)(Field(level, name) ?? Field(Field(level, "ftcFilter"), name));
-    void Press(string name) => C<object>(name).GetType().GetMethod("PerformClick").Invoke(C<object>(name), null);
+    T Find<T>(string name) => (T)(Field(level, name) ?? Field(Field(level, "ftcFilter"), name));
+    void Press(string name) => Find<object>(name).GetType().GetMethod("PerformClick").Invoke(Find<object>(name), null);
     static void Raise(object o, string name, object args) => o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { args.GetType() }, null).Invoke(o, new[] { args });
     void Cell(string on, int column, int row, MouseButtons button = MouseButtons.Left) => Raise(grid, on, new DataGridViewCellMouseEventArgs(column, row, 1, 1, new MouseEventArgs(button, 1, 1, 1, 0)));
     void Select(params int[] rows) { grid.ClearSelection(); foreach (int row in rows) grid.Rows[row].Selected = true; }
-    bool Opens() { var args = new CancelEventArgs(); Raise(C<ContextMenuStrip>("gridMenu"), "OnOpening", args); return !args.Cancel; }
+    bool Opens() { var args = new CancelEventArgs(); Raise(Find<ContextMenuStrip>("gridMenu"), "OnOpening", args); return !args.Cancel; }
     List<Level> Stored() => new DBEngine(dir).GetTable(typeof(Level), true).Cast<Level>().ToList();
-    string Status => C<ToolStripStatusLabel>("lblStatus").Text;
+    string Status => Find<ToolStripStatusLabel>("lblStatus").Text;
     void RemoveFirstStored() { var engine = new DBEngine(dir); engine.GetTable(typeof(Level), false).RemoveAt(0); engine.SaveTable(typeof(Level)); }
 
     // Presses the button of answer on each modal form that act opens; returns the forms' texts.
@@ -101,7 +101,7 @@ public class CodebookTests : IDisposable
         var (second, again) = Open();
         Assert.Equal(5, again.DataGrid.RowCount);
         Assert.Equal("Nadzemní podlaží", again.DataGrid[0, 0].Value);
-        Assert.Equal(new[] { "Aktivní", "Podlaží" }, C<ComboBox>("cbFastFilters").Items.Cast<FastFilter>().Select(f => f.Name));
+        Assert.Equal(new[] { "Aktivní", "Podlaží" }, Find<ComboBox>("cbFastFilters").Items.Cast<FastFilter>().Select(f => f.Name));
         Assert.True(again.ShowDetailClientArea);
         second.Dispose();
     }
@@ -111,15 +111,15 @@ public class CodebookTests : IDisposable
     {
         level.PageSize = 10;
         level.PageNumber = 3;
-        C<TextBox>("txtFilter").Text = "PODLAŽÍ";
+        Find<TextBox>("txtFilter").Text = "PODLAŽÍ";
         Assert.Equal(0, level.PageNumber);
         Assert.Equal(5, grid.RowCount);
-        C<CheckBox>("btnActivateFilter").Checked = true;
+        Find<CheckBox>("btnActivateFilter").Checked = true;
         Assert.Equal("Nadzemní podlaží", grid[0, 0].Value);
         Assert.Equal(1, grid.RowCount);
-        C<CheckBox>("btnActivateFilter").Checked = false;
+        Find<CheckBox>("btnActivateFilter").Checked = false;
         level.PageNumber = 3;
-        C<ComboBox>("cbFastFilters").SelectedIndex = 0;
+        Find<ComboBox>("cbFastFilters").SelectedIndex = 0;
         Assert.Equal(0, level.PageNumber);
         Assert.Equal(3, grid.RowCount);
     }
@@ -127,7 +127,7 @@ public class CodebookTests : IDisposable
     [Fact]
     public void DeletesAConfirmedUserQuickFilterOnly()
     {
-        var combo = C<ComboBox>("cbFastFilters");
+        var combo = Find<ComboBox>("cbFastFilters");
         Action delete = () => Press("btnDeleteFastFilter");
         Assert.Empty(Answer(DialogResult.Yes, delete));
         combo.SelectedIndex = 0;
@@ -158,7 +158,7 @@ public class CodebookTests : IDisposable
         Assert.True(Stored().Skip(5).All(l => l.ChangedAndNotSend && l.UID.Length == 36));
         level.ReadOnly = true;
         Press("importDataInCSVFormatToolStripMenuItem");
-        Assert.False(C<ToolStripItem>("btnImport").Visible);
+        Assert.False(Find<ToolStripItem>("btnImport").Visible);
         Assert.Equal(8, Stored().Count);
     }
 
@@ -175,7 +175,7 @@ public class CodebookTests : IDisposable
     [Fact]
     public void FillColumnIsOfferedOverACellOfTwoSelectedRows()
     {
-        var fill = C<ToolStripMenuItem>("tsmiFillColumn");
+        var fill = Find<ToolStripMenuItem>("tsmiFillColumn");
         Select(0, 1);
         Assert.False(Opens() && fill.Available);
         Cell("OnCellMouseMove", 0, 1);
@@ -199,7 +199,7 @@ public class CodebookTests : IDisposable
     [Fact]
     public void SearchSelectsTheFoundCellOrTellsWhy()
     {
-        C<TextBox>("txtSearch").Text = "podkr";
+        Find<TextBox>("txtSearch").Text = "podkr";
         Press("btnSearch");
         Assert.Equal(3, grid.CurrentCell.RowIndex);
         Assert.Equal("Text byl nalezen ve sloupci Název.", Status);
@@ -236,15 +236,15 @@ public class CodebookTests : IDisposable
         Assert.Equal(new[] { 2 }, grid.SelectedRows.Cast<DataGridViewRow>().Select(r => r.Index));
         grid.Rows[3].Selected = true;
         Cell("OnCellMouseDown", 0, 3, MouseButtons.Right);
-        Assert.True(Opens() && C<ToolStripItem>("tsmiDelete").Enabled && grid.SelectedRows.Count == 2);
+        Assert.True(Opens() && Find<ToolStripItem>("tsmiDelete").Enabled && grid.SelectedRows.Count == 2);
         Answer(DialogResult.Yes, () => Press("tsmiDelete"));
         Answer(DialogResult.OK, () => Press("tsmiAdd"));
         Assert.Equal(new[] { "L-0001", "L-0002", "L-0005" }, Stored().Take(3).Select(l => l.UID));
         Assert.True(Stored()[3].ChangedAndNotSend && grid.RowCount == 4);
         level.ReadOnly = true;
         Assert.True(Opens());
-        Assert.False(C<ToolStripItem>("tsmiAdd").Enabled || C<ToolStripItem>("tsmiEdit").Enabled || C<ToolStripItem>("tsmiDelete").Enabled);
-        foreach (string item in new[] { "tsmiAdd", "tsmiEdit", "tsmiDelete" }) C<ToolStripItem>(item).Visible = false;
+        Assert.False(Find<ToolStripItem>("tsmiAdd").Enabled || Find<ToolStripItem>("tsmiEdit").Enabled || Find<ToolStripItem>("tsmiDelete").Enabled);
+        foreach (string item in new[] { "tsmiAdd", "tsmiEdit", "tsmiDelete" }) Find<ToolStripItem>(item).Visible = false;
         Assert.False(Opens());
     }
 
@@ -259,7 +259,7 @@ public class CodebookTests : IDisposable
             return args.ToolTipText;
         };
         Assert.Equal("Název\nStiskem seřadit, přetažením změnit pořadí sloupců", tip(0, -1));
-        C<CheckBox>("btnActivateFilter").Checked = true;
+        Find<CheckBox>("btnActivateFilter").Checked = true;
         Assert.StartsWith("Název (filtrováno)\n", tip(0, -1));
         Assert.Equal(new[] { "Suterén", "Ano", "Ne" }, new[] { tip(0, 1), tip(1, 0), tip(1, 2) });
     }
@@ -302,8 +302,8 @@ public class CodebookTests : IDisposable
     [Fact]
     public void DetailAreaShowsOnlyWhenAllowedAndKeepsWithin()
     {
-        var detail = C<Panel>("gpDetail");
-        Action doubleClick = () => Raise(C<Panel>("bottomPanel"), "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 1, 1, 0));
+        var detail = Find<Panel>("gpDetail");
+        Action doubleClick = () => Raise(Find<Panel>("bottomPanel"), "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 1, 1, 0));
         level.CanShowDetailClientArea = false;
         Press("btnDetailOn");
         doubleClick();
@@ -318,8 +318,8 @@ public class CodebookTests : IDisposable
         var settings = new DBEngine(dir).GetTable(typeof(CodebookSettings), true).Cast<CodebookSettings>().Single(s => s.Name == "Level");
         Assert.False(level.ShowDetailClientArea || settings.ShowDetail);
         Assert.Equal(detail.Height, settings.DetailHeight);
-        var on = C<Button>("btnDetailOn");
-        Assert.Equal((C<Panel>("gpBackground").Width - on.Width) / 2, on.Left);
+        var on = Find<Button>("btnDetailOn");
+        Assert.Equal((Find<Panel>("gpBackground").Width - on.Width) / 2, on.Left);
     }
 
     [Fact]
@@ -330,7 +330,7 @@ public class CodebookTests : IDisposable
         Assert.True(level.InfoPanelVisible);
         Press("btnCloseInfo");
         Assert.False(level.InfoPanelVisible);
-        Raise(C<LinkLabel>("infoPanel"), "OnLinkClicked", new LinkLabelLinkClickedEventArgs(null));
+        Raise(Find<LinkLabel>("infoPanel"), "OnLinkClicked", new LinkLabelLinkClickedEventArgs(null));
         Assert.Equal(new[] { "Codebook.Level" }, recorder.Calls);
     }
 
@@ -348,8 +348,8 @@ public class CodebookTests : IDisposable
     public void ActiveFilterColorColoursTheFilterWhileOn()
     {
         level.ActiveFilterColor = Color.Red;
-        C<CheckBox>("btnActivateFilter").Checked = true;
-        Assert.Equal(Color.Red, C<TextBox>("txtFilter").BackColor);
+        Find<CheckBox>("btnActivateFilter").Checked = true;
+        Assert.Equal(Color.Red, Find<TextBox>("txtFilter").BackColor);
     }
 
     [Fact]
