@@ -744,7 +744,7 @@ namespace Quaretix.InShop.Designer.Codebooks
                             if (!dgGrid.SelectedRows.Contains(dgGrid.Rows[hti.RowIndex]))
                             {
                                 data.Data = new BaseBusinessObject[1];
-                                data.Data[0] = (BaseBusinessObject)DataCollection[hti.RowIndex];
+                                data.Data[0] = DataCollection[hti.RowIndex];
                             }
                             else
                             {
@@ -752,7 +752,7 @@ namespace Quaretix.InShop.Designer.Codebooks
                                 for (int i = 0; i < dgGrid.SelectedRows.Count; i++)
                                 {
 
-                                    data.Data[i] = (BaseBusinessObject)DataCollection[DataGrid.SelectedRows[i].Index];
+                                    data.Data[i] = DataCollection[DataGrid.SelectedRows[i].Index];
                                 }
 
                             }
