@@ -468,16 +468,6 @@ namespace Quaretix.InShop.Designer.Codebooks
             }
         }
 
-        private void contextMenuStrip1_Opening(object sender, CancelEventArgs e)
-        {
-            try
-            {}
-            catch (Exception ex)
-            {
-                ProtocolSender.Instance.LogException(ex, Infrastructure);
-            }
-        }
-
         protected virtual void GridMenuOpen(object sender, CancelEventArgs e)
         {
 			// Nastaví viditelnost a stav položek v menu bytu podle nastavených práv.
@@ -857,25 +847,9 @@ namespace Quaretix.InShop.Designer.Codebooks
             }
         }
 
-        private void panel1_Resize(object sender, EventArgs e)
-        {
-            // Centres the button horizontally: with a width of 300 and a button width of 20, Left
-            // becomes 140.
-            btnDetailOn.Left = (gpBackground.Width - btnDetailOn.Width) / 2;
-        }
-
         private void gpDetail_Resize(object sender, EventArgs e)
         {
             btnDetailOff.Left = (gpDetail.ClientSize.Width - btnDetailOff.Width) / 2;
-        }
-
-        private void btnDetailOn_Click_1(object sender, EventArgs e)
-        {
-            if (_canShowDetailClientArea)
-            {
-                ShowDetailClientArea = true;
-                SaveSettings();
-            }
         }
 
         private void bottomPanel_MouseDoubleClick(object sender, MouseEventArgs e)
@@ -889,6 +863,8 @@ namespace Quaretix.InShop.Designer.Codebooks
 
         private void gpBackground_Resize(object sender, EventArgs e)
         {
+            // Centres the button horizontally: with a width of 300 and a button width of 20, Left
+            // becomes 140.
             btnDetailOn.Left = (gpBackground.Width - btnDetailOn.Width) / 2;
         }
         #endregion
