@@ -156,7 +156,7 @@ namespace Quaretix.InShop.Designer.Codebooks
             if(e.Button == MouseButtons.Right)
             {
                 DataGridView.HitTestInfo hit = dgGrid.HitTest(e.X, e.Y);
-                if (hit.ColumnIndex < 0 && hit.ColumnIndex < 0) ContextMenuStrip.Tag = null;
+                if (hit.ColumnIndex < 0) ContextMenuStrip.Tag = null;
             }
         }
 
