@@ -838,8 +838,8 @@ namespace Quaretix.InShop.Designer.Codebooks
 
         private void btnDetailOn_Click(object sender, EventArgs e)
         {
-            // The detail area opens only when the codebook allows it; the same check guards both
-            // button handlers and the double click on the bottom panel.
+            // The detail area opens only when the codebook allows it; the same check guards the
+            // double click on the bottom panel.
             if (_canShowDetailClientArea)
             {
                 ShowDetailClientArea = true;
